@@ -1,0 +1,6 @@
+namespace LANNOLOR.Amelia.Tools.SimplificationEngine
+{
+    public class SambaParam : MergingParam
+    {
+    }
+}
