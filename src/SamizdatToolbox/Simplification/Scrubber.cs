@@ -9,6 +9,7 @@ using Microsoft.Practices.CompositeUI;
 using Microsoft.Practices.CompositeUI.EventBroker;
 using LANNOLOR.Amelia.Tools.ToolCommon;
 using LANNOLOR.Amelia.SharedComponents;
+using Constants = LANNOLOR.Amelia.SharedComponents.Constants;
 
 
 namespace LANNOLOR.Amelia.Tools.SimplificationEngine

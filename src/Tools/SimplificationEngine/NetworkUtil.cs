@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LANNOLOR.Amelia.SharedComponents;
-using LANNOLOR.Amelia.SysCommonModule.Interface.Services;
 using LANNOLOR.Amelia.Tools.ToolCommon;
  
 

@@ -1,6 +1,5 @@
 using System;
 using LANNOLOR.Amelia.Tools.ToolCommon;
-using LANNOLOR.Tracing;
 
 
 namespace LANNOLOR.Amelia.Tools.SimplificationEngine
