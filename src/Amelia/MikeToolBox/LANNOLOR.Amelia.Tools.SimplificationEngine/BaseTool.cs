@@ -1086,7 +1086,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 }
                 if ((retWithEdge == null) || (retWithEdge.Count == 0))
                 {
-                    return;
+                    continue;
                 }
 
                 var e = retWithEdge.GetEnumerator();
@@ -1365,7 +1365,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             if (featureTypeNode == false)
             {//for link 
                 //get fromnode
-                var fromNode = (string)linkConnectionInfo[muid][0];
+                var fromNode = (string)linkConnectionInfo[muid][1];
 
                 netWorkLinks.TryGetValue(fromNode, out result);
                 if (result != null)
