@@ -96,9 +96,11 @@ namespace LANNOLOR.Amelia.DataModule.Interface.Data
     public Dictionary<string, byte[]> GetMuidGeometriesWhereAndOrdered(string tableName, string where, string orderBy, bool ascending, IDbTransaction transaction)
     {
       var result = new Dictionary<string, byte[]>();
+      var reader = new WKTReader();
+      var writer = new WKBWriter();
       foreach (var row in Query(Select("MUID, Geometry", tableName, where, orderBy, ascending)))
       {
-        result[(string)row[0]] = row[1] == null ? null : new WKBWriter().Write(new WKTReader().Read((string)row[1]));
+        result[(string)row[0]] = row[1] == null ? null : writer.Write(reader.Read((string)row[1]));
       }
       return result;
     }

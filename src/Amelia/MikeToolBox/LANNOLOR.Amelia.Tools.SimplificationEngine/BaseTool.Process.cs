@@ -84,7 +84,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         {
             var tmpParam = GetParameter();
             var isPointLayer = layerID == Layers.msm_Node;
-            var table = DataTables[ToolUtil.GetLayerTableName(layerID)];
+            var tableName = ToolUtil.GetLayerTableName(layerID);
             switch (Param.areatype)
             {
                 case SimplificationParameters.POLYGON:
@@ -94,23 +94,23 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                             ? _parseVertices(tmpParam.polygons, "polygons")
                             : _parseVertices(tmpParam.DigitiseVertices, "DigitiseVertices");
                         var inside = new List<string>();
-                        foreach (var muid in table.GetMUIDs())
+                        foreach (var kv in DataTables.DataSource.GetMuidGeometriesWhereAndOrdered(tableName, null, null, true, null))
                         {
-                            var geom = ((IMUGeomTable)table).GetGeometry(muid);
-                            if (geom == null)
+                            if (kv.Value == null)
                             {
                                 continue;
                             }
+                            var geom = GeoAPIHelper.GetLinePointsFromWKB(kv.Value);
                             if (isPointLayer ? NetworkUtil.IsPointInPolygon(polygon, geom[0]) : NetworkUtil.IsLineInPolygon(polygon, geom))
                             {
-                                inside.Add(muid);
+                                inside.Add(kv.Key);
                             }
                         }
                         return inside;
                     }
 
                 case SimplificationParameters.NETWORK_ATTRIBUTE:
-                    return table.GetMUIDsWhere(isPointLayer ? tmpParam.NodeFilter : tmpParam.PipeFilter, null, true);
+                    return DataTables[tableName].GetMUIDsWhere(isPointLayer ? tmpParam.NodeFilter : tmpParam.PipeFilter, null, true);
 
                 case SimplificationParameters.SELECTION_FILE:
                     {
