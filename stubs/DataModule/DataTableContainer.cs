@@ -66,7 +66,8 @@ namespace LANNOLOR.Amelia.DataModule.Interface.Data
     public Dictionary<string, INetworkConnections> GetNetworkLinksFromNodes()
     {
       var result = new Dictionary<string, INetworkConnections>();
-      foreach (var row in Query(Select("MUID, FromNodeID, ToNodeID", msm_Link.MapInfoTableName, null, null, true)))
+      foreach (var table in new[] { msm_Link.MapInfoTableName, "msm_Pump", "msm_Weir", "msm_Orifice", "msm_Valve" })
+      foreach (var row in Query(Select("MUID, FromNodeID, ToNodeID", table, null, null, true)))
       {
         if (row[1] != null)
           Connections(result, (string)row[1]).DownstreamFeatures.Add((string)row[0]);

@@ -40,6 +40,20 @@ namespace SimplificationEngine.Tests
       }
     }
 
+    [Fact]
+    public void NodesWithAPumpOrWeirAreKeyNodes()
+    {
+      using (var model = new Model(Model.Structures))
+      {
+        var param = Model.Load("merging.xml");
+        model.Run(param);
+
+        Assert.Equal("C|E", model.Query("SELECT FromNodeID, ToNodeID FROM msm_Link WHERE MUID LIKE '%_Merged'"));
+        Assert.Equal("A,B,C,E,PS,W", model.Query("SELECT MUID FROM msm_Node ORDER BY MUID"));
+        Assert.Equal("L1,L2", model.Query("SELECT MUID FROM msm_Link WHERE MUID NOT LIKE '%_Merged' ORDER BY MUID"));
+      }
+    }
+
     [Theory]
     [InlineData("UPDATE msm_Link SET Diameter = 0.54 WHERE MUID = 'L2'", 1)]
     [InlineData("UPDATE msm_Link SET Diameter = 0.6 WHERE MUID = 'L2'", 0)]

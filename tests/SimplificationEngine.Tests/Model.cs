@@ -18,9 +18,22 @@ namespace SimplificationEngine.Tests
   {
     private readonly string _path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sqlite");
 
-    public Model()
+    /// <summary>
+    /// A -L1-> B -L2-> C -L3-> D -L4-> E, a weir WR from B to W and a pump PU from PS to C
+    /// </summary>
+    public const string Structures = @"
+INSERT INTO msm_Node (MUID, TypeNo, Geometry) VALUES ('A', 1, 'POINT (0 0)'), ('B', 1, 'POINT (100 0)'), ('C', 1, 'POINT (200 0)'),
+  ('D', 1, 'POINT (300 0)'), ('E', 3, 'POINT (400 0)'), ('W', 1, 'POINT (100 -100)'), ('PS', 1, 'POINT (200 100)');
+INSERT INTO msm_Link (MUID, FromNodeID, ToNodeID, TypeNo, Length, Diameter, MaterialID, Geometry) VALUES
+  ('L1', 'A', 'B', 1, 100, 0.5, 'Concrete', 'LINESTRING (0 0, 100 0)'), ('L2', 'B', 'C', 1, 100, 0.5, 'Concrete', 'LINESTRING (100 0, 200 0)'),
+  ('L3', 'C', 'D', 1, 100, 0.5, 'Concrete', 'LINESTRING (200 0, 300 0)'), ('L4', 'D', 'E', 1, 100, 0.5, 'Concrete', 'LINESTRING (300 0, 400 0)');
+INSERT INTO msm_Weir (MUID, FromNodeID, ToNodeID) VALUES ('WR', 'B', 'W');
+INSERT INTO msm_Pump (MUID, FromNodeID, ToNodeID) VALUES ('PU', 'PS', 'C');";
+
+    /// <param name="sql">the model's rows; the example's sample model when none</param>
+    public Model(string sql = null)
     {
-      Execute(File.ReadAllText("schema.sql") + File.ReadAllText(Path.Combine("examples", "sample-model.sql")));
+      Execute(File.ReadAllText("schema.sql") + (sql ?? File.ReadAllText(Path.Combine("examples", "sample-model.sql"))));
     }
 
     public static SimplificationParameters Load(string config)

@@ -39,6 +39,20 @@ namespace SimplificationEngine.Tests
       }
     }
 
+    [Fact]
+    public void NodesJoinedOnlyByAPumpOrWeirAreNotUnlinked()
+    {
+      using (var model = new Model(Model.Structures))
+      {
+        var param = Model.Load("scrubbing.xml");
+        param.scrubParam = new ScrubbingParam { MoveMethod = 2, removeUnlinkedNodes = true };
+        model.Run(param);
+
+        Assert.Equal("A,B,C,D,E,PS,W", model.Query("SELECT MUID FROM msm_Node ORDER BY MUID"));
+        Assert.Equal(0, param.removedNodes);
+      }
+    }
+
     [Theory]
     [InlineData(1, 20, true)]
     [InlineData(2, 20, false)] // basin
