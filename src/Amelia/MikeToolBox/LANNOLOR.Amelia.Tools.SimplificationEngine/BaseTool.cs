@@ -994,10 +994,12 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                     findUltimateNodeByWeight(muid, featureTypeNode, withinList, 1, out retFeature, out weight, out bOutlet);
                     var retFeatureDown = string.Empty;
                     double weightDown;
-                    findUltimateNodeByWeight(muid, featureTypeNode, withinList, 2, out retFeatureDown, out weightDown, out bOutlet);
+                    bool bOutletDown;
+                    findUltimateNodeByWeight(muid, featureTypeNode, withinList, 2, out retFeatureDown, out weightDown, out bOutletDown);
                     if (retFeature == null && retFeatureDown != null)
                     {
                         retFeature = retFeatureDown;
+                        bOutlet = bOutletDown;
                         bUpstream = false;
                     }
                     else
@@ -1016,6 +1018,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                             {
                                 bUpstream = false;
                                 retFeature = retFeatureDown;
+                                bOutlet = bOutletDown;
                             }
                         }
                     }
@@ -1238,7 +1241,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                             if (endMuid.Equals(muid))
                             {
 
-                                if (!string.IsNullOrEmpty(retMuid))
+                                if (!string.IsNullOrEmpty(retMuid) && !endNodesWithEdge.ContainsKey(retMuid))
                                 {
                                     endNodesWithEdge.Add(retMuid, item);
                                 }
