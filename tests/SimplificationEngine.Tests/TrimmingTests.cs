@@ -26,9 +26,9 @@ namespace SimplificationEngine.Tests
     }
 
     [Theory]
-    [InlineData(SimplificationParameters.POLYGON, "-50,-50;150,-50;150,50;-50,50", "BAS,DE,I1,I2,N3,N4,N5,OUT,S1,U1", "B1,D1,D2,I1,L3,L4,L5")]
-    [InlineData(SimplificationParameters.NETWORK_ATTRIBUTE, null, "DE,I1,I2,N1,N2,N3,N4,N5,OUT,S1,U1", "D1,D2,I1,L1,L2,L3,L4,L5")]
-    [InlineData(SimplificationParameters.SELECTION_FILE, null, "BAS,DE,I1,I2,N1,N2,N3,N4,N5,OUT,S1", "B1,D1,D2,I1,L1,L2,L3,L4")]
+    [InlineData(SimplificationParameters.POLYGON, "-50,-50;150,-50;150,50;-50,50", "BAS,DE,I1,I2,N3,N4,N5,OUT,S1,U1", "B1,D1,D2,I1,L3,L4,L5,W1")]
+    [InlineData(SimplificationParameters.NETWORK_ATTRIBUTE, null, "DE,I1,I2,N1,N2,N3,N4,N5,OUT,S1,U1", "D1,D2,I1,L1,L2,L3,L4,L5,W1")]
+    [InlineData(SimplificationParameters.SELECTION_FILE, null, "BAS,DE,I1,I2,N1,N2,N3,N4,N5,OUT,S1", "B1,D1,D2,I1,L1,L2,L3,L4,W1")]
     [InlineData(SimplificationParameters.COMPLETE, null, "", "")]
     public void TheAreaTypeLimitsTheWorkToItsFeatures(int areatype, string polygons, string keptNodes, string keptLinks)
     {
@@ -40,13 +40,13 @@ namespace SimplificationEngine.Tests
         param.areatype = areatype;
         param.TrimParam.polygons = polygons;
         param.TrimParam.NodeFilter = "TypeNo = 2";
-        param.TrimParam.PipeFilter = "FromNodeID = 'S1'";
+        param.TrimParam.PipeFilter = "Diameter < 0.3";
         param.TrimParam.SelectionFile = selection;
         model.Run(param);
         File.Delete(selection);
 
         Assert.Equal(keptNodes, model.Query("SELECT MUID FROM msm_Node ORDER BY MUID"));
-        Assert.Equal(keptLinks, model.Query("SELECT MUID FROM msm_Link ORDER BY MUID"));
+        Assert.Equal(keptLinks, model.Query("SELECT MUID FROM msm_Link UNION SELECT MUID FROM msm_Weir ORDER BY MUID"));
       }
     }
 

@@ -110,6 +110,11 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                     }
 
                 case SimplificationParameters.NETWORK_ATTRIBUTE:
+                    // the filters name nodes and pipes; the other link tables have none of their own
+                    if (!isPointLayer && layerID != Layers.msm_Link)
+                    {
+                        return new List<string>();
+                    }
                     return DataTables[tableName].GetMUIDsWhere(isPointLayer ? tmpParam.NodeFilter : tmpParam.PipeFilter, null, true);
 
                 case SimplificationParameters.SELECTION_FILE:
