@@ -63,6 +63,7 @@ namespace SimplificationEngine.Tests
     [InlineData("UPDATE msm_Link SET DwLevel = 9.0 WHERE MUID = 'L2'", 0)]
     [InlineData("UPDATE msm_Link SET Geometry = 'LINESTRING (100 0, 150 100)' WHERE MUID = 'L2'", 0)]
     [InlineData("UPDATE msm_Link SET FromNodeID = 'N3', ToNodeID = 'N2' WHERE MUID = 'L2'", 0)]
+    [InlineData("UPDATE msm_Link SET TypeNo = 2, CrsID = 'X' WHERE MUID = 'L1'; UPDATE msm_Link SET TypeNo = 2 WHERE MUID = 'L2'", 0)] // no cross section
     public void OnlySimilarPipesAreMerged(string change, int merged)
     {
       using (var model = new Model())

@@ -29,17 +29,20 @@ namespace SimplificationEngine.Tests
       }
     }
 
-    [Fact]
-    public void ParallelPipesUpstreamOfARemovedNodeLeadToOneNode()
+    [Theory]
+    [InlineData("N2", "INSERT INTO msm_Link (MUID, FromNodeID, ToNodeID, TypeNo, Length, Diameter, Geometry) VALUES ('L1b', 'N1', 'N2', 1, 100, 0.5, 'LINESTRING (0 0, 100 0)')", 1)] // parallel pipes
+    [InlineData("N2,X", "INSERT INTO msm_Node (MUID, TypeNo, Geometry) VALUES ('X', 1, 'POINT (50 50)'); INSERT INTO msm_Link (MUID, FromNodeID, ToNodeID, TypeNo, Length, Diameter, Geometry) VALUES ('X1', 'N1', 'X', 1, 10, 0.5, 'LINESTRING (0 0, 50 50)'), ('X2', 'X', 'N2', 1, 10, 0.5, 'LINESTRING (50 50, 100 0)')", 3)] // the shorter way through a removed node
+    public void AnUpstreamNodeReachedTwiceIsTakenAtItsShortestDistance(string selected, string change, int moveMethod)
     {
       using (var model = new Model())
       {
         var selection = Path.GetTempFileName();
-        File.WriteAllLines(selection, new[] { "N2" });
-        model.Execute("INSERT INTO msm_Link (MUID, FromNodeID, ToNodeID, TypeNo, Length, Diameter, Geometry) VALUES ('L1b', 'N1', 'N2', 1, 100, 0.5, 'LINESTRING (0 0, 100 0)')");
+        File.WriteAllLines(selection, selected.Split(','));
+        model.Execute(change);
         var param = Model.Load("trimming.xml");
         param.areatype = SimplificationParameters.SELECTION_FILE;
         param.TrimParam.SelectionFile = selection;
+        param.TrimParam.MoveMethod = moveMethod;
         model.Run(param);
         File.Delete(selection);
 

@@ -53,6 +53,22 @@ namespace SimplificationEngine.Tests
       }
     }
 
+    [Fact]
+    public void ADeadEndPipeWithoutOneOfItsNodesGoesWithItsOtherNode()
+    {
+      using (var model = new Model())
+      {
+        model.Execute(@"INSERT INTO msm_Node (MUID, TypeNo, Geometry) VALUES ('XN', 1, 'POINT (800 0)'), ('YN', 1, 'POINT (900 0)');
+INSERT INTO msm_Link (MUID, FromNodeID, ToNodeID, TypeNo, Length, Diameter, Geometry) VALUES
+  ('X1', 'XN', NULL, 1, 5, 0.5, 'LINESTRING (800 0, 810 0)'), ('Y1', NULL, 'YN', 1, 5, 0.5, 'LINESTRING (890 0, 900 0)')");
+        var param = Model.Load("scrubbing.xml");
+        param.scrubParam = new ScrubbingParam { MoveMethod = 2, removeDeadEndPipesLessThan = true, pipeLength = 20 };
+        model.Run(param);
+
+        Assert.Equal("", model.Query("SELECT MUID FROM msm_Node WHERE MUID IN ('XN', 'YN') UNION SELECT MUID FROM msm_Link WHERE MUID IN ('X1', 'Y1')"));
+      }
+    }
+
     [Theory]
     [InlineData(1, 20, true)]
     [InlineData(2, 20, false)] // basin

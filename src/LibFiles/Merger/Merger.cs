@@ -609,7 +609,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 valueFirst = firstPipe.Data[7];
                 valueNext = nextPipe.Data[7];
                 string strValueFirst = valueFirst as string;
-                if (strValueFirst != null && strValueFirst.Trim().Equals((valueNext as string).Trim()))
+                if (strValueFirst != null && strValueFirst.Trim().Equals((valueNext as string)?.Trim()))
                     return true;
                 else
                     return false;
@@ -696,7 +696,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 //update the smallest value
                 if (Param.mergeParam.SmallestValues.ContainsKey("slope_percentage"))
                 {
-                    double value = (double)(double)Convert.ToDecimal(Param.mergeParam.SmallestValues.ContainsKey("slope_percentage"));
+                    double value = Convert.ToDouble(Param.mergeParam.SmallestValues["slope_percentage"]);
                     if (percentage < value)
                     {
                         Param.mergeParam.SmallestValues.Remove("slope_percentage");
@@ -733,7 +733,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 //update the smallest value
                 if (Param.mergeParam.SmallestValues.ContainsKey("slope"))
                 {
-                    double comValue = (double)(double)Convert.ToDecimal(Param.mergeParam.SmallestValues.ContainsKey("slope"));
+                    double comValue = Convert.ToDouble(Param.mergeParam.SmallestValues["slope"]);
                     double minValue = valueF < valueN ? valueF : valueN;
                     if (minValue < comValue)
                     {

@@ -255,7 +255,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
           result += 1;
         }
       }
-      if (string.IsNullOrEmpty(nodeID))
+      if (string.IsNullOrEmpty(toNodeId))
       {
         return result;
       }

@@ -67,11 +67,11 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         while (content != null)
         {
           lineIndex++;
-          if (lineIndex == 2)
+          if (lineIndex == 2 || !content.TrimStart().StartsWith("<?", StringComparison.Ordinal))
           {
             content = content.Trim();
             //remove '<'
-            content = content.Substring(1, content.IndexOf(" ", StringComparison.Ordinal));
+            content = content.Substring(1, content.IndexOfAny(new[] { ' ', '/', '>' }) - 1);
             if (content.Trim().Equals("ScrubbingParam"))
             {
               type = SimplificationParameters.SCRUBBING;

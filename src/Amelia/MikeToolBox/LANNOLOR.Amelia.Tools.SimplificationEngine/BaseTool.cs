@@ -516,7 +516,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 {
                     var tmpMuid = kv.Key;
                     int? tmpStr = dataPipe.GetInt(tmpMuid, sField);
-                    if (tmpStr.HasValue) result = Convert.ToInt32(tmpStr);
+                    result = tmpStr.HasValue ? Convert.ToInt32(tmpStr) : -1;
 
                     length = dataPipe.GetDouble(tmpMuid, ColumnTypes.Length, true);
                     if (!length.HasValue)
@@ -1131,7 +1131,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                         {
                             try
                             {
-                                endNodesWeights.Add(retmuid, (currentNode.Item2 + value));
+                                if (!endNodesWeights.ContainsKey(retmuid) || (double)endNodesWeights[retmuid] > currentNode.Item2 + value)
+                                    endNodesWeights[retmuid] = currentNode.Item2 + value;
                                 if (minweight > currentNode.Item2 + value)
                                 {
                                     minweight = currentNode.Item2 + value;
