@@ -21,7 +21,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
 
         private string _catchmentsBDisconnected;
 
-        private string _lodadBDisconnected;
+        private string _loadsBDisconnected;
 
         private IDataTableContainer _dataTables;
 
@@ -328,7 +328,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             removalAttribs2.Add("ManExp");
             int fricTypeNoFirst;
             int fricNoFirst;
-            var newAttrColl = _SetFricionLossToNewPipe(pipes, removalAttribs2, out fricTypeNoFirst, out fricNoFirst);
+            var newAttrColl = _SetFrictionLossToNewPipe(pipes, removalAttribs2, out fricTypeNoFirst, out fricNoFirst);
 
             //每个管道
             foreach (var item in pipes)
@@ -438,7 +438,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         /// for MIKE11 friction loss/  Manning  ; for URBAN design
         /// </summary>
         /// <returns></returns>
-        private List<double> _SetFricionLossToNewPipe(Dictionary<string, object> pipeList, List<string> attribs, out int fricTypeNoFirst, out int fricNoFirst)
+        private List<double> _SetFrictionLossToNewPipe(Dictionary<string, object> pipeList, List<string> attribs, out int fricTypeNoFirst, out int fricNoFirst)
         {
             fricTypeNoFirst = -1;
             bool bUsePipewithLargestF = false;
@@ -515,8 +515,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 if (kv.Value.Equals(Layers.msm_Link))
                 {
                     var tmpMuid = kv.Key;
-                    int? tmpStr = dataPipe.GetInt(tmpMuid, sField);
-                    result = tmpStr.HasValue ? Convert.ToInt32(tmpStr) : -1;
+                    int? fieldValue = dataPipe.GetInt(tmpMuid, sField);
+                    result = fieldValue.HasValue ? Convert.ToInt32(fieldValue) : -1;
 
                     length = dataPipe.GetDouble(tmpMuid, ColumnTypes.Length, true);
                     if (!length.HasValue)
@@ -560,7 +560,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         private Tuple<double, bool> _SetInvertToNewPipe(Dictionary<string, object> oldPipeList)
         {
             var firstPipe = oldPipeList.First().Key;
-            var secondPipe = oldPipeList.Last().Key;
+            var lastPipe = oldPipeList.Last().Key;
             var secondNode = oldPipeList.ElementAt(1).Key;
             var endNode = oldPipeList.ElementAt(oldPipeList.Count - 2).Key;
             var isReverse = false;
@@ -586,14 +586,14 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                     invert = dataPipe.GetDouble(firstPipe, "DwLevel", true);
                     isUpper = true;
                 }
-                if (dataPipe.GetString(secondPipe, ColumnTypes._FromNodeID) == endNode)
+                if (dataPipe.GetString(lastPipe, ColumnTypes._FromNodeID) == endNode)
                 {
-                    invert = dataPipe.GetDouble(secondPipe, "DwLevel", true);
+                    invert = dataPipe.GetDouble(lastPipe, "DwLevel", true);
                     isUpper = false;
                 }
                 else
                 {
-                    invert = dataPipe.GetDouble(secondPipe, ColumnTypes.UpLevel, true);
+                    invert = dataPipe.GetDouble(lastPipe, ColumnTypes.UpLevel, true);
                     isUpper = false;
                 }
             }
@@ -602,12 +602,12 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 //正向时
                 if (dataPipe.GetString(firstPipe, ColumnTypes._ToNodeID) == endNode)
                 {
-                    invert = dataPipe.GetDouble(secondPipe, ColumnTypes.UpLevel, true);
+                    invert = dataPipe.GetDouble(lastPipe, ColumnTypes.UpLevel, true);
                     isUpper = true;
                 }
                 else
                 {
-                    invert = dataPipe.GetDouble(secondPipe, "DwLevel", true);
+                    invert = dataPipe.GetDouble(lastPipe, "DwLevel", true);
                     isUpper = true;
                 }
                 if (dataPipe.GetString(firstPipe, ColumnTypes._FromNodeID) == secondNode)
@@ -1033,7 +1033,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 return (bUpstream ? 1 : 2);
             }
             _catchmentsBDisconnected = Param.CatchmentsBDisconnected;
-            _lodadBDisconnected = Param.LoadsBDisconnected;
+            _loadsBDisconnected = Param.LoadsBDisconnected;
             return 0;
         }
 
@@ -1147,7 +1147,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 }
             }
             var shortest = double.NaN;
-            string theFirstNeibor = null;
+            string theFirstNeighbor = null;
             ICollection valueColl = endNodesWeights.Keys;
             lock (valueColl.SyncRoot)
             {
@@ -1161,36 +1161,36 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                     if (double.IsNaN(shortest))
                     {
                         shortest = value;
-                        theFirstNeibor = (string)nextnode;
+                        theFirstNeighbor = (string)nextnode;
                     }
                     else
                     {
                         if (value < shortest)
                         {
-                            theFirstNeibor = (string)nextnode;
+                            theFirstNeighbor = (string)nextnode;
                             shortest = value;
                         }
                     }
                 }
             }
             //has reconnecting node
-            if (theFirstNeibor != null)
+            if (theFirstNeighbor != null)
             {
                 if (featureTypeNode)
                 {
-                    var typeno = nodeTable.GetInt(theFirstNeibor, ColumnTypes.TypeNo);
+                    var typeno = nodeTable.GetInt(theFirstNeighbor, ColumnTypes.TypeNo);
                     if (typeno == 3)
                     {
                         bOutlet = true;
                     }
                 }
-                retFeature = theFirstNeibor;
+                retFeature = theFirstNeighbor;
             }
 
             //set sum of weight of retFeature
-            if (theFirstNeibor != null)
+            if (theFirstNeighbor != null)
             {
-                theSumWeight = (double)endNodesWeights[theFirstNeibor];
+                theSumWeight = (double)endNodesWeights[theFirstNeighbor];
             }
         }
 
@@ -1280,8 +1280,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                         }
                 }
 
-                fromNode = (string)linkConnectionInfo[muid][1];
-                netWorkLinks.TryGetValue(fromNode, out result);
+                var toNode = (string)linkConnectionInfo[muid][1];
+                netWorkLinks.TryGetValue(toNode, out result);
 
 
                 if (result != null)
@@ -1368,10 +1368,10 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             INetworkConnections result;
             if (featureTypeNode == false)
             {//for link 
-                //get fromnode
-                var fromNode = (string)linkConnectionInfo[muid][1];
+                //get tonode
+                var toNode = (string)linkConnectionInfo[muid][1];
 
-                netWorkLinks.TryGetValue(fromNode, out result);
+                netWorkLinks.TryGetValue(toNode, out result);
                 if (result != null)
                 {
                     var downstreamFeatures = result.DownstreamFeatures;

@@ -571,12 +571,12 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         /// <summary>
         /// check the size
         /// </summary>
-        /// <param name="oFristPipe"></param>
+        /// <param name="oFirstPipe"></param>
         /// <param name="oNextPipe"></param>
         /// <returns></returns>
-        private bool CheckSize(object oFristPipe, object oNextPipe)
+        private bool CheckSize(object oFirstPipe, object oNextPipe)
         {
-            return ToolUtil.compareFloatObject(oFristPipe, oNextPipe, Param.mergeParam.similarSizeDif);
+            return ToolUtil.compareFloatObject(oFirstPipe, oNextPipe, Param.mergeParam.similarSizeDif);
         }
 
         /// <summary>
@@ -651,13 +651,13 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 bReturn = CheckSize(valueFirst, valueNext);
             }
 
-            // save the angle value to table Feature
-            string connectNoed = NetworkUtil.GetConnectedNode(firstPipe, nextPipe);
+            // save the size value to table Feature
+            string connectedNode = NetworkUtil.GetConnectedNode(firstPipe, nextPipe);
             // get significance = difference / smaller value)
             double smaller = valueF < valueN ? valueF : valueN;
-            double angle = Math.Abs((valueF - valueN) / smaller);
+            double difference = Math.Abs((valueF - valueN) / smaller);
 
-            Param.AddFeatureSize(connectNoed, angle);
+            Param.AddFeatureSize(connectedNode, difference);
 
             return bReturn;
         }
@@ -807,8 +807,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
 
             invertDif = ToolUtil.compareFloatSubDif(downInvert, upInvert, Param.mergeParam.similarPipeInvertLevelDif);
 
-            var aa1 = NetworkUtil.GetConnectedNode(firstPipe, nextPipe);
-            Param.AddFeatureInvert(aa1, Math.Abs(downInvert - upInvert));
+            var connectedNode = NetworkUtil.GetConnectedNode(firstPipe, nextPipe);
+            Param.AddFeatureInvert(connectedNode, Math.Abs(downInvert - upInvert));
 
             return invertDif;
         }
@@ -863,19 +863,19 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 valueF = ((double?)firstPipe.Data[14]).GetValueOrDefault();
                 valueN = ((double?)nextPipe.Data[14]).GetValueOrDefault();
 
-                double dwmay;
-                dwmay = Math.Abs((valueF - valueN) / (valueF < valueN ? valueF : valueN));
-                if (dwmay > difMax)
-                    difMax = dwmay;
+                double dif;
+                dif = Math.Abs((valueF - valueN) / (valueF < valueN ? valueF : valueN));
+                if (dif > difMax)
+                    difMax = dif;
 
                 friction &= ToolUtil.compareFloatValue(valueF, valueN, Param.mergeParam.similarFrictionLossDif);
 
                 valueF = ((double?)firstPipe.Data[15]).GetValueOrDefault();
                 valueN = ((double?)nextPipe.Data[15]).GetValueOrDefault();
 
-                dwmay = Math.Abs((valueF - valueN) / (valueF < valueN ? valueF : valueN));
-                if (dwmay > difMax)
-                    difMax = dwmay;
+                dif = Math.Abs((valueF - valueN) / (valueF < valueN ? valueF : valueN));
+                if (dif > difMax)
+                    difMax = dif;
 
                 friction &= ToolUtil.compareFloatValue(valueF, valueN, Param.mergeParam.similarFrictionLossDif);
 
@@ -953,12 +953,12 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             float valueN = 0;
 
             // save the friction value to table Feature
-            string nd = NetworkUtil.GetConnectedNode(firstPipe, nextPipe);
+            string connectedNode = NetworkUtil.GetConnectedNode(firstPipe, nextPipe);
             // get significance = difference / smaller value)
             float smaller = valueF < valueN ? valueF : valueN;
-            float diferent = Math.Abs((valueF - valueN) / (smaller));
+            float difference = Math.Abs((valueF - valueN) / (smaller));
 
-            Param.AddFeatureFriction(nd, diferent);
+            Param.AddFeatureFriction(connectedNode, difference);
 
             return friction;
         }
@@ -982,8 +982,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                     material = true;
 
                 // save the material value to table Feature
-                string nd = NetworkUtil.GetConnectedNode(firstPipe, nextPipe);
-                Param.addFeatureMaterial(nd,""+material);
+                string connectedNode = NetworkUtil.GetConnectedNode(firstPipe, nextPipe);
+                Param.addFeatureMaterial(connectedNode,""+material);
  
                 return material;
             }
@@ -1100,8 +1100,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                     angle = 360.0 - angle;
 
                 // save the angle value to table Feature
-                string connectNoed = NetworkUtil.GetConnectedNode(firstPipe, nextPipe);
-                Param.AddFetureAngle(connectNoed, (float)angle);
+                string connectedNode = NetworkUtil.GetConnectedNode(firstPipe, nextPipe);
+                Param.AddFeatureAngle(connectedNode, (float)angle);
 
                 bool a = angle <= Param.mergeParam.SimilarPipeDirectionDiff;
                 similar = similar ? a : false;

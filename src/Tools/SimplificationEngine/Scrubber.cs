@@ -85,8 +85,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
       }
 
       // pipes
-      float scrubbLength = param.scrubParam.pipeLength;
-      float scrubbpipeDiameter = param.scrubParam.pipeDiameter;
+      float scrubLength = param.scrubParam.pipeLength;
+      float scrubPipeDiameter = param.scrubParam.pipeDiameter;
       var pipeset = new HashSet<string>();
       var nodeset = new HashSet<string>();
       var nodesHashtable = new Hashtable();
@@ -114,7 +114,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         {
           var thisLinkRow = DataTables["msm_Link"].GetMURow(pipeId) as IMUFromToNodesRow;
           var pipeLength = thisLinkRow.Length;
-          if (pipeLength < scrubbLength)
+          if (pipeLength < scrubLength)
           {
             if (checkEndPipe(fromNodeId, toNodeId))
             {
@@ -130,7 +130,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
           if (!pipeset.Contains(pipeId) && pipesFromFields[pipeId][1] != null)
           {
             var pipeDiameter = (double)pipesFromFields[pipeId][1];
-            if (pipeDiameter < scrubbpipeDiameter)
+            if (pipeDiameter < scrubPipeDiameter)
             {
               pipeset.Add(pipeId);
               DeleteSet.Add(new Tuple<string, Constants.Layers>(pipeId, Constants.Layers.LINK));
@@ -227,7 +227,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
       return nodes;
     }
 
-    private int addNodesOfPipeToRemove(string fromNodeId, string toNodeId, Hashtable nodesSet, HashSet<string> seletList)
+    private int addNodesOfPipeToRemove(string fromNodeId, string toNodeId, Hashtable nodesSet, HashSet<string> selectList)
     {
       int result = 0;
       string nodeID = fromNodeId;
@@ -251,7 +251,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         if (!string.IsNullOrEmpty(nodeID) && nodeLinkCount == 1)
         {
           DeleteSet.Add(new Tuple<string, Constants.Layers>(nodeID, Constants.Layers.NODE));
-          seletList.Add(nodeID);
+          selectList.Add(nodeID);
           result += 1;
         }
       }
@@ -277,7 +277,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
       }
       if (!string.IsNullOrEmpty(nodeID) && nodeLinkCount == 1)
       {
-        seletList.Add(nodeID);
+        selectList.Add(nodeID);
         DeleteSet.Add(new Tuple<string, Constants.Layers>(nodeID, Constants.Layers.NODE));
         result += 1;
       }
@@ -328,22 +328,22 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         {
           return true;
         }
-        long flagsOfFromNode = GetNodeConnectedLinkCount(fromNodeId);
-        long flagsOfToNode = GetNodeConnectedLinkCount(toNodeId);
+        long fromNodeLinkCount = GetNodeConnectedLinkCount(fromNodeId);
+        long toNodeLinkCount = GetNodeConnectedLinkCount(toNodeId);
 
-        if (flagsOfFromNode == 0 || flagsOfToNode == 0)
+        if (fromNodeLinkCount == 0 || toNodeLinkCount == 0)
         {
           throw new InvalidDataException("The node is a unlinked node. Why it connected to the removed link ?");
         }
-        if (flagsOfFromNode > 1 && flagsOfToNode > 1)
+        if (fromNodeLinkCount > 1 && toNodeLinkCount > 1)
         {
           return false;
         }
-        if (flagsOfFromNode < 2 && flagsOfToNode < 2)
+        if (fromNodeLinkCount < 2 && toNodeLinkCount < 2)
         {
           return false;
         }
-        if (flagsOfFromNode  < 2 || flagsOfToNode  < 2)
+        if (fromNodeLinkCount  < 2 || toNodeLinkCount  < 2)
         {
           return true;
         }
@@ -364,13 +364,13 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         {
           return true;
         }
-        int flagsOfFromNode = (int)GetNodeConnectedLinkCount(fromNodeId);
-        if (flagsOfFromNode > 1)
+        int fromNodeLinkCount = (int)GetNodeConnectedLinkCount(fromNodeId);
+        if (fromNodeLinkCount > 1)
         {
           return false;
         }
-        int flagsOfToNode = (int)GetNodeConnectedLinkCount(toNodeId);
-        if (flagsOfToNode > 1)
+        int toNodeLinkCount = (int)GetNodeConnectedLinkCount(toNodeId);
+        if (toNodeLinkCount > 1)
         {
           return false;
         }

@@ -22,8 +22,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
       }
       if (param.isTrimming())
       {
-        Trimmer trimber = new Trimmer("");
-        trimber.DoProcess(param, workItem, bPreviewMode);
+        Trimmer trimmer = new Trimmer("");
+        trimmer.DoProcess(param, workItem, bPreviewMode);
       }
       if (param.isMerging())
       {

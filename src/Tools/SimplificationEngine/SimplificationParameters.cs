@@ -312,7 +312,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
       return _deletedNodes.Count;
     }
 
-    public void AddFetureAngle(string muid, float angle)
+    public void AddFeatureAngle(string muid, float angle)
     {
       if (!_angleTable.ContainsKey(muid))
       {

@@ -26,7 +26,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             int progress_value = _bPreviewMode ? 90 : 60;
             param.TrimParam.SetupNetworkLayers(param.system);
 
-            List<string> Edit_modelView = new List<string>();
+            List<string> removedLines = new List<string>();
             _workItem.EventTopics["ToolsProgressEvent"].Fire(
                 this,
                 new StatusInfoEventArgs("simpl start", false, TraceEventType.Information, -1, 100),
@@ -42,7 +42,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 {
                     IList<string> ids = getInterestArea(lineLayer);
 
-                    List<string> Edit_modelView_list = new List<string>();
+                    List<string> removedInLayer = new List<string>();
                     if (ids != null)
                     {
                         foreach (string id in ids)
@@ -50,14 +50,14 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                             if (!string.IsNullOrEmpty(id) && !param.useNetworkType)
                             {
                                 DeleteSet.Add(new Tuple<string, Layers>(id, lineLayer));
-                                Edit_modelView.Add(id);
-                                Edit_modelView_list.Add(id);
+                                removedLines.Add(id);
+                                removedInLayer.Add(id);
                             }
                         }
                     }
-                    if (Edit_modelView_list.Count > 0 && _bPreviewMode)
+                    if (removedInLayer.Count > 0 && _bPreviewMode)
                     {
-                        MapViewAccessor.Highlight(ToolUtil.GetLayerTableName(lineLayer), Edit_modelView_list, false);
+                        MapViewAccessor.Highlight(ToolUtil.GetLayerTableName(lineLayer), removedInLayer, false);
                     }
                 }
 
@@ -67,28 +67,28 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                     null,
                     PublicationScope.Global);
 
-                param.removedPipes = Edit_modelView.Count;
+                param.removedPipes = removedLines.Count;
 
-                List<string> Edit_modelView2 = new List<string>();
+                List<string> removedPoints = new List<string>();
 
                 {
                     //delete nodes at last
                     foreach (Layers pointLayer in param.TrimParam.PointLayers)
                     {
                         IList<string> ids = getInterestArea(pointLayer);
-                        List<string> Edit_modelView_list = new List<string>();
+                        List<string> removedInLayer = new List<string>();
                         foreach (string id in ids)
                         {
                             if (!isNodeConnectedWithOtherPart(id, UnconnectedWebNodes))
                             {
                                 DeleteSet.Add(new Tuple<string, Layers>(id, pointLayer));
-                                Edit_modelView2.Add(id);
-                                Edit_modelView_list.Add(id);
+                                removedPoints.Add(id);
+                                removedInLayer.Add(id);
                             }
                         }
-                        if (Edit_modelView_list.Count > 0 && _bPreviewMode)
+                        if (removedInLayer.Count > 0 && _bPreviewMode)
                         {
-                            MapViewAccessor.Highlight(ToolUtil.GetLayerTableName(pointLayer), Edit_modelView_list, false);
+                            MapViewAccessor.Highlight(ToolUtil.GetLayerTableName(pointLayer), removedInLayer, false);
                         }
                     }
 
@@ -98,7 +98,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                         null,
                         PublicationScope.Global);
 
-                    param.removedNodes = Edit_modelView2.Count;
+                    param.removedNodes = removedPoints.Count;
 
                     if ((param.system == 3))
                     {
