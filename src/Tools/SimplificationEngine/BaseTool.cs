@@ -254,19 +254,18 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         /// <returns></returns>
         protected bool checkNetworkType(int pipeTypeNo)
         {
-            var tmpno = pipeTypeNo;
             var bRet = false;
             if (Param.useNetworkType)
             {
                 if (Param.system == (int)NetworkType.MIKE11 || Param.system == (int)NetworkType.MIKE11SWMM)
                 {
-                    if (tmpno == 0)
+                    if (pipeTypeNo == 0)
                     {
                         return bRet;
                     }
-                    tmpno--;
+                    pipeTypeNo--;
 
-                    if (tmpno == Param.networkType)
+                    if (pipeTypeNo == Param.networkType)
                     {
                         bRet = true;
                     }
@@ -277,8 +276,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
 
         protected bool isNodeConnectedWithOtherPart(string muid, IList list)
         {
-            var tmpno = false;
-            return tmpno;
+            return false;
         }
 
         /// <summary>
@@ -448,7 +446,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             {
                 if (kv.Value.Equals(Layers.msm_Link))
                 {
-                    var tmpc = dataPipe.GetInt(kv.Key.ToString(), LANNOLOR.Amelia.SharedComponents.Constants.ColumnTypes.FricTypeNo);
+                    var tmpc = dataPipe.GetInt(kv.Key, ColumnTypes.FricTypeNo);
                     if (tmpc.HasValue && tmpc > 0)
                     {
                         if (fricTypeNoFirst > 0)
@@ -516,7 +514,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 {
                     var tmpMuid = kv.Key;
                     int? fieldValue = dataPipe.GetInt(tmpMuid, sField);
-                    result = fieldValue.HasValue ? Convert.ToInt32(fieldValue) : -1;
+                    result = fieldValue.HasValue ? fieldValue.Value : -1;
 
                     length = dataPipe.GetDouble(tmpMuid, ColumnTypes.Length, true);
                     if (!length.HasValue)
@@ -673,7 +671,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             if (pipe == null)
                 throw new ArgumentNullException("pipe");
 
-            if (dbAttribute.Equals(LANNOLOR.Amelia.SharedComponents.Constants.ColumnTypes.CrsID))
+            if (dbAttribute.Equals(ColumnTypes.CrsID))
             {
                 return double.NaN;
             }
@@ -1067,8 +1065,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             var list = new Stack();
 
             //先放入初始node
-            var tt = new Tuple<string, double>(muid, 0.0d);
-            list.Push(tt);
+            list.Push(new Tuple<string, double>(muid, 0.0d));
             visitSet.Add(new KeyValuePair<string, string>(muid, null));
             while (list.Count != 0)
             {

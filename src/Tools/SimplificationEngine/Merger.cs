@@ -627,8 +627,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 {
                     // update the smallest value
 
-                    valueF = (float)(float)Convert.ToDecimal(valueNext);
-                    valueN = (float)(float)Convert.ToDecimal(Param.mergeParam.SmallestValues[dbAttribute]);
+                    valueF = (float)Convert.ToDecimal(valueNext);
+                    valueN = (float)Convert.ToDecimal(Param.mergeParam.SmallestValues[dbAttribute]);
                     if (valueF < valueN)
                     {
                         Param.mergeParam.SmallestValues.Remove(dbAttribute);
@@ -641,8 +641,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 if (valueFirst == DBNull.Value || valueNext == DBNull.Value)
                     return false;
 
-                valueF = (double)(double)Convert.ToDecimal(valueFirst);
-                valueN = (double)(double)Convert.ToDecimal(valueNext);
+                valueF = (double)Convert.ToDecimal(valueFirst);
+                valueN = (double)Convert.ToDecimal(valueNext);
                 if (valueF < valueN)
                     Param.mergeParam.SmallestValues[dbAttribute] = valueF;
                 else
@@ -931,8 +931,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             dv = Math.Abs((size1 - size2) / smaller);
 
             // to eliminate float serialize point error
-            dv = (int)(dv * (int)1000);
-            if ((int)(dif * (int)1000) >= dv)
+            dv = (int)(dv * 1000);
+            if ((int)(dif * 1000) >= dv)
             {
                 return true;
             }
@@ -1149,8 +1149,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
 
         private bool checkNetworkType(msm_NetworkLink pipe, msm_NetworkLink nextPipe)
         {
-            bool similar = false;
-            return similar;
+            return false;
         }
 
         #endregion

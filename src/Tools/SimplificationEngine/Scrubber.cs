@@ -141,7 +141,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         }
         if (param.scrubParam.removeUnlinkedPipes && !pipeset.Contains(pipeId))
         {
-          if (isUnlinkedPipe((string)linkConnectionInfo[pipeId][0], (string)linkConnectionInfo[pipeId][1]))
+          if (isUnlinkedPipe(fromNodeId, toNodeId))
           {
             pipeset.Add(pipeId);
             DeleteSet.Add(new Tuple<string, Constants.Layers>(pipeId, Constants.Layers.LINK));
@@ -241,7 +241,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         }
         else
         {
-          nodeLinkCount = (int)GetNodeConnectedLinkCount(nodeID);
+          nodeLinkCount = GetNodeConnectedLinkCount(nodeID);
           if (nodeLinkCount == 0)
           {
             throw new InvalidDataException("The node is a unlinked node. Why it connected to the removed link ?");
@@ -268,7 +268,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
       }
       else
       {
-        nodeLinkCount = (int)GetNodeConnectedLinkCount(nodeID);
+        nodeLinkCount = GetNodeConnectedLinkCount(nodeID);
         if (nodeLinkCount == 0)
         {
           throw new InvalidDataException("The node is a unlinked node. Why it connected to the removed link ?");
@@ -364,12 +364,12 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         {
           return true;
         }
-        int fromNodeLinkCount = (int)GetNodeConnectedLinkCount(fromNodeId);
+        int fromNodeLinkCount = GetNodeConnectedLinkCount(fromNodeId);
         if (fromNodeLinkCount > 1)
         {
           return false;
         }
-        int toNodeLinkCount = (int)GetNodeConnectedLinkCount(toNodeId);
+        int toNodeLinkCount = GetNodeConnectedLinkCount(toNodeId);
         if (toNodeLinkCount > 1)
         {
           return false;
