@@ -347,7 +347,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             // Switch by Calculation option
             switch (Param.system)
             {
-                case 1:
+                case SimplificationParameters.MOUSE:
                     // Switch by pipe type
                     switch (type1)
                     {
@@ -364,8 +364,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                             break;
                     }
                     break;
-                case 2: break;
-                case 3: break;
+                case SimplificationParameters.SWMM: break;
+                case SimplificationParameters.EPNET: break;
             }
 
             return mouseSimilar;
@@ -558,11 +558,11 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
 
             object typeObj = null;
 
-            if (Param.system == 3)
+            if (Param.system == SimplificationParameters.EPNET)
                 return 1;
-            if (Param.system == 2)
+            if (Param.system == SimplificationParameters.SWMM)
                 typeObj = pipe[0];
-            if(Param.system == 1)
+            if(Param.system == SimplificationParameters.MOUSE)
                 typeObj = pipe[0];
 
             return !DBNull.Value.Equals(typeObj) ? Convert.ToInt32(typeObj) : -1;

@@ -110,7 +110,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         {
           continue;
         }
-        if (param.scrubParam.removeDeadEndPipesLessThan && isDeadEndPipe(fromNodeId, toNodeId) && param.system != 3)
+        if (param.scrubParam.removeDeadEndPipesLessThan && isDeadEndPipe(fromNodeId, toNodeId) && param.system != SimplificationParameters.EPNET)
         {
           var thisLinkRow = DataTables["msm_Link"].GetMURow(pipeId) as IMUFromToNodesRow;
           var pipeLength = thisLinkRow.Length;

@@ -17,13 +17,13 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
     private TrimmingParam _TrimParam = new TrimmingParam();
     private Hashtable _deletedNodes = new Hashtable();
     private MergingParam _mergeParam = new MergingParam();
-    private int _method = 3;
+    private int _method = MERGING;
     private int _areatype;
     private SambaParam _sambaParam = new SambaParam();
     private ScrubbingParam _scrubParam = new ScrubbingParam();
     private Hashtable _slopePercentageTable = new Hashtable();
     private Hashtable _slopeTable = new Hashtable();
-    private int _system = 1;
+    private int _system = MOUSE;
     public const int MOUSE = 1;
     public const int SWMM = 2;
     public const int EPNET = 3;

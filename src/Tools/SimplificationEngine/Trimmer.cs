@@ -100,7 +100,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
 
                     param.removedNodes = removedPoints.Count;
 
-                    if ((param.system == 3))
+                    if (param.system == SimplificationParameters.EPNET)
                     {
                         param.upDemands = sanSources;
                         param.downDemands = wasteSources;

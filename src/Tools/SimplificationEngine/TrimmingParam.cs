@@ -29,7 +29,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             this._lineLayers.Clear();
             switch (muSystem)
             {
-                case 1:
+                case SimplificationParameters.MOUSE:
                     {
                         this._pointLayers.Add(Layers.ManholeLayer);
                         this._pointLayers.Add(Layers.OutletLayer);
@@ -42,8 +42,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                         this._lineLayers.Add(Layers.ChannelLayer);
                     }
                     break;
-                case 2:
-                case 3:
+                case SimplificationParameters.SWMM:
+                case SimplificationParameters.EPNET:
                     break;
                 default:
                     break;
