@@ -290,7 +290,6 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
 
       _workItem.EventTopics["ToolsProgressEvent"].Fire(this, new StatusInfoEventArgs("simpl start", false, TraceEventType.Information, -1, 100), null, PublicationScope.Global);
 
-      #region test procedure
       var removePipes = param.scrubParam.removeUnlinkedPipes  ||
                         param.scrubParam.removeDeadEndPipesLessThan ||
                         param.scrubParam.removePipesDiameterLessThan;
@@ -313,7 +312,6 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
       {
         param.removedPipes = findPipesByCondition(param);
       }
-      #endregion
     }
 
     public bool isDeadEndPipe(string fromNodeId, string toNodeId)
