@@ -294,39 +294,39 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             var nodetable = (IMUGeomTable)_dataTables[msm_Node.MapInfoTableName];
             var isFirstPipe = true;
 
-            var removalAttribs = new List<string>(); // diameter
-            var removalAttribs2 = new List<string>(); //Manning
+            var sizeAttribs = new List<string>(); // diameter
+            var frictionAttribs = new List<string>(); //Manning
             var type = Convert.ToInt32((from v in pipes where v.Value.Equals(Layers.msm_Link) select DataTables.GetTable(msm_Link.MapInfoTableName).GetInt(v.Key, ColumnTypes.TypeNo)).First());
             switch (type)
             {
                 case 1: //pipe
                 case 4: //culvert
                 case 5: //orifici
-                    removalAttribs.Add(ColumnTypes.Diameter);
+                    sizeAttribs.Add(ColumnTypes.Diameter);
                     break;
                 case 3: //tabulated
-                    removalAttribs.Add(ColumnTypes.Height);
-                    removalAttribs.Add("Width");
+                    sizeAttribs.Add(ColumnTypes.Height);
+                    sizeAttribs.Add("Width");
                     break;
                 case 2: //river
-                    removalAttribs.Add(ColumnTypes.CrsID);
+                    sizeAttribs.Add(ColumnTypes.CrsID);
                     break;
             }
 
             // set diameter/crossSection for new pipe
-            var mergedAttr = _getPipeValueforNewPipe(pipes, removalAttribs, Param.mergeParam.mergeMethodSize);
+            var mergedAttr = _getPipeValueforNewPipe(pipes, sizeAttribs, Param.mergeParam.mergeMethodSize);
             var invert = _SetInvertToNewPipe(pipes);
             var materialID = _MaterialofLongestPipe(pipes);
             //MANNING 2007
-            removalAttribs2.Add(ColumnTypes.Manning);
-            removalAttribs2.Add("Rough");
-            removalAttribs2.Add("HWCoef");
-            removalAttribs2.Add("ManBott");
-            removalAttribs2.Add("ManTop");
-            removalAttribs2.Add("ManExp");
+            frictionAttribs.Add(ColumnTypes.Manning);
+            frictionAttribs.Add("Rough");
+            frictionAttribs.Add("HWCoef");
+            frictionAttribs.Add("ManBott");
+            frictionAttribs.Add("ManTop");
+            frictionAttribs.Add("ManExp");
             int fricTypeNoFirst;
             int fricNoFirst;
-            var newAttrColl = _SetFrictionLossToNewPipe(pipes, removalAttribs2, out fricTypeNoFirst, out fricNoFirst);
+            var newAttrColl = _SetFrictionLossToNewPipe(pipes, frictionAttribs, out fricTypeNoFirst, out fricNoFirst);
 
             //每个管道
             foreach (var item in pipes)
@@ -377,7 +377,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
         };
 
             int index = 0;
-            foreach (var str in removalAttribs)
+            foreach (var str in sizeAttribs)
             {
                 newInOutNode.Add(str, mergedAttr[index++]);
             }
@@ -409,7 +409,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
 
             //Manning 2007
             index = 0;
-            foreach (var str in removalAttribs2)
+            foreach (var str in frictionAttribs)
             {
                 newInOutNode.Add(str, newAttrColl[index++]);
             }
@@ -446,19 +446,19 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
             {
                 if (kv.Value.Equals(Layers.msm_Link))
                 {
-                    var tmpc = dataPipe.GetInt(kv.Key, ColumnTypes.FricTypeNo);
-                    if (tmpc.HasValue && tmpc > 0)
+                    var fricTypeNo = dataPipe.GetInt(kv.Key, ColumnTypes.FricTypeNo);
+                    if (fricTypeNo.HasValue && fricTypeNo > 0)
                     {
                         if (fricTypeNoFirst > 0)
                         {
-                            if (tmpc != fricTypeNoFirst)
+                            if (fricTypeNo != fricTypeNoFirst)
                             {
                                 bUsePipewithLargestF = false;
                             }
                         }
                         else
                         {
-                            fricTypeNoFirst = (int)tmpc;
+                            fricTypeNoFirst = (int)fricTypeNo;
                             bUsePipewithLargestF = true;
                         }
                     }
@@ -1062,15 +1062,15 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
 
             var visitSet = new HashSet<KeyValuePair<string, string>>();
             //栈用于搜索
-            var list = new Stack();
+            var stack = new Stack();
 
             //先放入初始node
-            list.Push(new Tuple<string, double>(muid, 0.0d));
+            stack.Push(new Tuple<string, double>(muid, 0.0d));
             visitSet.Add(new KeyValuePair<string, string>(muid, null));
-            while (list.Count != 0)
+            while (stack.Count != 0)
             {
                 //pick up first node
-                var currentNode = (Tuple<string, double>)list.Pop();
+                var currentNode = (Tuple<string, double>)stack.Pop();
                 Hashtable retWithEdge = null;
                 if (upstream == 1)
                 {
@@ -1120,7 +1120,7 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                             if (!visitSet.Contains(new KeyValuePair<string, string>(retmuid, currentNode.Item1)) && (currentNode.Item2 + value) < minweight)
                             {
                                 var tuple = new Tuple<string, double>(retmuid, currentNode.Item2 + value);
-                                list.Push(tuple);
+                                stack.Push(tuple);
                                 visitSet.Add(new KeyValuePair<string, string>(retmuid, currentNode.Item1));
                             }
                         }

@@ -1103,8 +1103,8 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
                 string connectedNode = NetworkUtil.GetConnectedNode(firstPipe, nextPipe);
                 Param.AddFeatureAngle(connectedNode, (float)angle);
 
-                bool a = angle <= Param.mergeParam.SimilarPipeDirectionDiff;
-                similar = similar ? a : false;
+                bool similarDirection = angle <= Param.mergeParam.SimilarPipeDirectionDiff;
+                similar = similar ? similarDirection : false;
             }
 
             return similar;

@@ -184,12 +184,12 @@ namespace LANNOLOR.Amelia.Tools.SimplificationEngine
 
     public String GetFeatureAge(string muid)
     {
-      String strage = "";
+      String strAge = "";
       if (_ageTable.ContainsKey(muid))
       {
-        strage = _ageTable[muid].ToString();
+        strAge = _ageTable[muid].ToString();
       }
-      return strage;
+      return strAge;
     }
 
     public void addFeatureMaterial(string muid, string same)
